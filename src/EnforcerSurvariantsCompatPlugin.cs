@@ -24,7 +24,7 @@ namespace EnforcerSurvariantsCompat
             // Registration waits for onLoad because the survivor catalog must be filled before
             // survivors can be looked up.
             RoR2Application.onLoad += RegisterCompatibility;
-            Logger.LogInfo($"Loaded. Will register EnforcerGang's Enforcer survivors as variants of the official Enforcer after survivor catalogs load.");
+            Logger.LogInfo("Loaded. Will register EnforcerGang's Enforcer survivors as variants of the official Enforcer after survivor catalogs load.");
         }
 
         private void OnDestroy()
